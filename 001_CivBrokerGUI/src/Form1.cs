@@ -328,9 +328,11 @@ public partial class Form1 : Form
 
             if (result == DialogResult.Yes)
             {
-                // The same index is removed from both lists so the row-to-client pairing holds.
-                _config.Clients.RemoveAt(rowIndex);
+                // The same index is removed from both lists so the row-to-client pairing holds. The
+                // row goes first: removing it ends the cell edit, whose CellEndEdit copies the grid
+                // into _config while both lists still pair up.
                 dgvClients.Rows.RemoveAt(rowIndex);
+                _config.Clients.RemoveAt(rowIndex);
                 btnRemoveClient.Enabled = dgvClients.Rows.Count > 0;
                 ValidateClientCount();
             }
