@@ -90,13 +90,24 @@ internal sealed class BrokerHost : IDisposable
             };
         }
 
-        // Start radio port
-        radioPort.Open();
-
-        // Start all client ports
-        foreach (var clientPort in clientPorts)
+        try
         {
-            clientPort.Open();
+            // Start radio port
+            radioPort.Open();
+
+            // Start all client ports
+            foreach (var clientPort in clientPorts)
+            {
+                clientPort.Open();
+            }
+        }
+        catch
+        {
+            // A port that fails to open closes those opened before it, so a later START can open
+            // them again.
+            foreach (var disposable in _disposables)
+                disposable.Dispose();
+            throw;
         }
 
         // Start broker

@@ -104,7 +104,20 @@ internal sealed class Window : IDisposable
         return seen;
     });
 
-    public Dialog? Click(string button, string answer = "OK") => Answer(() => Find<Button>(button).PerformClick(), answer);
+    /// <summary>Clicks a button: it takes the focus, as under a mouse, then is pressed.</summary>
+    public Dialog? Click(string button, string answer = "OK") => Answer(() =>
+    {
+        Find<Button>(button).Select();
+        Find<Button>(button).PerformClick();
+    }, answer);
+
+    /// <summary>Makes a grid cell current and presses and releases the space bar on it.</summary>
+    public void PressSpace(DataGridView grid, int column, int row) => Do(() =>
+    {
+        grid.CurrentCell = grid.Rows[row].Cells[column];
+        foreach (var name in new[] { "OnKeyDown", "OnKeyUp" })
+            typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(grid, new object[] { new KeyEventArgs(Keys.Space) });
+    });
 
     public static object Field(object owner, string name)
     {
@@ -119,6 +132,8 @@ internal sealed class Window : IDisposable
 
     public void Dispose()
     {
+        if (Run(() => Form.IsDisposed))
+            return;
         if (Running)
             Click("btnStop");
         Do(() => Form.Close());
@@ -139,15 +154,18 @@ internal sealed class Bench : IDisposable
     {
         Directory.CreateDirectory(_dir);
         foreach (var name in new[] { "radio" }.Concat(Enumerable.Range(1, clients).Select(n => $"client{n}")))
-        {
-            Start("socat", $"pty,raw,echo=0,link={Port(name)} pty,raw,echo=0,link={Port(name)}.far");
-            Wait.Until(() => File.Exists(Port(name)) && File.Exists(Port(name) + ".far"));
-        }
+            Pair(name);
         var radio = Start("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RadioStub.exe")}\" {Port("radio")}.far");
         radio.StandardOutput.ReadLine();
     }
 
     public string Port(string name) => Path.Combine(_dir, name);
+
+    public void Pair(string name)
+    {
+        Start("socat", $"pty,raw,echo=0,link={Port(name)} pty,raw,echo=0,link={Port(name)}.far");
+        Wait.Until(() => File.Exists(Port(name)) && File.Exists(Port(name) + ".far"));
+    }
 
     /// <summary>A configuration whose radio and clients use this bench's ports; client n is "Client n".</summary>
     public BrokerConfiguration Config(params ClientConfiguration[] clients)

@@ -52,9 +52,7 @@ public class WindowTests
 
         window.Do(() =>
         {
-            grid.CurrentCell = grid.Rows[1].Cells["colEnabled"];
-            ((DataGridViewCheckBoxCell)grid.CurrentCell).EditingCellFormattedValue = false;
-            grid.NotifyCurrentCellDirty(true);
+            window.PressSpace(grid, 0, 1);
         });
         Edit(window, grid, "colName", editor => editor.Text = "Rig");
         Edit(window, grid, "colPort", editor => ((ComboBox)editor).SelectedItem = "COM11");
@@ -172,5 +170,127 @@ public class WindowTests
         Assert.Equal(new Dialog("Configuration Error", message), window.Click("btnStart"));
         Assert.False(window.Running);
         Assert.DoesNotContain("Starting CI-V Broker", window.Log);
+    }
+}
+
+/// <summary>START, STOP, telemetry and closing, on pty pairs with the radio stand-in.</summary>
+public class RunningWindowTests
+{
+    private static Window Open(Bench bench, BrokerConfiguration config)
+    {
+        var window = new Window(System.Text.Json.JsonSerializer.Serialize(config));
+        window.Do(() =>
+        {
+            var radio = window.Find<ComboBox>("cmbRadioPort");
+            radio.Items.Add(bench.Port("radio"));
+            radio.SelectedItem = bench.Port("radio");
+        });
+        return window;
+    }
+
+    private static readonly string[] Editors = { "grpClients", "grpRadio", "grpPerformance", "grpCache", "grpDebug", "btnSaveConfig", "btnStart" };
+
+    private static bool[] Editable(Window window) => Editors.Select(name => window.Find<Control>(name).Enabled).ToArray();
+
+    /// <summary>Client 1 reads a level, which the radio echoes and answers.</summary>
+    private static void Exchange(Bench bench, byte level = 1)
+    {
+        using var client = bench.Client(1);
+        client.Send(Civ.Frame(0x94, 0xE0, 0x14, level));
+        Assert.Equal(Civ.Frame(0xE0, 0x94, 0x14, level, 0x00, 0x00), client.WaitFor(2)[1]);
+    }
+
+    [Fact]
+    public void StartOpensThePortsAndLocksTheEditorsUntilStop()
+    {
+        using var bench = new Bench(2);
+        var config = bench.Config(BrokerTests.Client(), BrokerTests.Client(weight: 4));
+        using var window = Open(bench, config);
+
+        Assert.Null(window.Click("btnStart"));
+
+        Assert.True(window.Running);
+        Assert.All(Editable(window), Assert.False);
+        Assert.True(window.Find<Button>("btnStop").Enabled);
+        foreach (var line in new[] { $"Radio: {bench.Port("radio")} @ 19200 baud", "Cache: ENABLED (TTL=500ms, Entries=1000)",
+                     "Timeout: 200ms, Burst: 2", $"✓ Client2 on {bench.Port("client2")} (priority: 4)", "✓ Broker started successfully!" })
+            Assert.Contains(line, window.Log);
+        Exchange(bench);
+
+        window.Click("btnStop");
+        Assert.False(window.Running);
+        Assert.All(Editable(window), Assert.True);
+        Assert.Contains("✓ Broker stopped.", window.Log);
+
+        window.Click("btnStart");
+        Assert.True(window.Running);
+        Exchange(bench);
+    }
+
+    [Fact]
+    public void StartOnAMissingPortFailsLeavesTheEditorsUsableAndWorksOnceThePortIsThere()
+    {
+        using var bench = new Bench(1);
+        var config = bench.Config(BrokerTests.Client());
+        config.Clients.Add(new ClientConfiguration { Name = "Late", Port = bench.Port("late") });
+        using var window = Open(bench, config);
+
+        var failed = window.Click("btnStart");
+
+        Assert.Equal("Error", failed?.Title);
+        Assert.StartsWith("Failed to start broker:", failed?.Text);
+        Assert.False(window.Running);
+        Assert.All(Editable(window), Assert.True);
+
+        bench.Pair("late");
+        Assert.Null(window.Click("btnStart"));
+        for (byte level = 1; level <= 5; level++)
+            Exchange(bench, level);
+    }
+
+    [Fact]
+    public void StatusShowsTelemetryEverySecondAndClientCountersEveryTenSeconds()
+    {
+        using var bench = new Bench(1);
+        using var window = Open(bench, bench.Config(BrokerTests.Client()));
+        window.Click("btnStart");
+        using var client = bench.Client(1);
+
+        client.Send(BrokerTests.ReadFrequency);
+        client.WaitFor(2);
+        client.Send(BrokerTests.ReadFrequency);
+        client.WaitFor(3);
+
+        string Label(string name) => window.Run(() => window.Find<Label>(name).Text);
+        Wait.Until(() => Label("lblTotalCommands") == "1", 2500);
+        Assert.StartsWith("50", Label("lblCacheHitRate"));
+        Assert.Equal("0", Label("lblErrorRate"));
+        Assert.Matches(@"^\d+\.\d$", Label("lblCommandsPerSec"));
+        Assert.Matches(@"^\d+\.\d$", Label("lblCommandsPerSecPk"));
+        Assert.Matches(@"^\d+\.\d$", Label("lblAvgLatency"));
+        Assert.Matches(@"^\d+\.\d$", Label("lblPkLatency"));
+        Assert.Matches(@"^0m \d+s$", Label("lblUptime"));
+
+        Wait.Until(() => window.Log.Contains("[Client1] RX: 2  TX: 3  Queue: 0"), 12000);
+    }
+
+    [Fact]
+    public void ClosingWhileRunningAsksAndStopsOnlyOnYes()
+    {
+        using var bench = new Bench(1);
+        using var window = Open(bench, bench.Config(BrokerTests.Client()));
+        window.Click("btnStart");
+
+        var asked = window.Answer(() => window.Form.Close(), "No");
+        Assert.Equal(new Dialog("Confirm Exit", "Broker is still running. Stop and exit?"), asked);
+        Assert.True(window.Run(() => window.Form.Visible));
+        Exchange(bench);
+
+        window.Answer(() => window.Form.Close(), "Yes");
+        Assert.True(window.Run(() => window.Form.IsDisposed));
+        using var client = bench.Client(1);
+        client.Send(BrokerTests.ReadFrequency);
+        Thread.Sleep(500);
+        Assert.Empty(client.Frames());
     }
 }
