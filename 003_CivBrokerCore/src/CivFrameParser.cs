@@ -47,8 +47,15 @@ public sealed class CivFrameParser
                 }
                 else if (_position >= 4) // Keep searching if we have minimal data
                 {
-                    // Invalid frame, shift buffer to look for next preamble
+                    // Invalid frame, shift buffer to look for next preamble; what it shifts to may
+                    // already be a whole frame.
                     ShiftBufferToNextPreamble();
+                    frame = TryExtractFrame();
+                    if (frame != null)
+                    {
+                        yield return frame;
+                        _position = 0;
+                    }
                 }
             }
         }

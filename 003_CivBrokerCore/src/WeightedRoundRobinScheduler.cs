@@ -27,7 +27,10 @@ public sealed class WeightedRoundRobinScheduler : ICivScheduler
             ep.Credit = ep.Weight;
         }
 
-        // 3. Retry once after refill
-        return endpoints.FirstOrDefault(e => e.Queue.Count > 0);
+        // 3. Retry once after refill; this turn spends credit like any other
+        var next = endpoints.FirstOrDefault(e => e.Queue.Count > 0);
+        if (next != null)
+            next.Credit--;
+        return next;
     }
 }

@@ -25,9 +25,7 @@ public class BrokerTests
 
         asking.Send(ReadFrequency);
 
-        var frames = asking.WaitFor(2);
-        Assert.Equal(ReadFrequency, frames[0]);
-        Assert.Equal(Civ.Frame(0xE0, 0x94, 0x03, 0x00, 0x40, 0x07, 0x14, 0x00), frames[1]);
+        Assert.Equal(Civ.Hex(ReadFrequency, Civ.Frame(0xE0, 0x94, 0x03, 0x00, 0x40, 0x07, 0x14, 0x00)), Civ.Hex(asking.WaitFor(2).ToArray()));
         Thread.Sleep(200);
         Assert.Empty(other.Frames());
         Assert.Equal(2, asking.Frames().Count);
@@ -44,9 +42,9 @@ public class BrokerTests
         using var low = bench.Client(2);
         var levels = Enumerable.Range(1, 8).Select(n => (byte)n).ToArray();
 
-        var highSends = Task.Run(() => high.Send(levels.Select(n => Civ.Frame(0x94, 0xE0, 0x14, n)).ToArray()));
-        low.Send(levels.Select(n => Civ.Frame(0x94, 0xE1, 0x14, n)).ToArray());
-        highSends.Wait();
+        Parallel.Invoke(
+            () => high.Send(levels.Select(n => Civ.Frame(0x94, 0xE0, 0x14, n)).ToArray()),
+            () => low.Send(levels.Select(n => Civ.Frame(0x94, 0xE1, 0x14, n)).ToArray()));
 
         foreach (var (client, address) in new[] { (high, (byte)0xE0), (low, (byte)0xE1) })
         {
@@ -74,11 +72,10 @@ public class BrokerTests
         Assert.Equal(new[] { Civ.Frame(0xE1, 0x94, 0x14, 0x01, 0x00, 0x00) }, second.WaitFor(1));
 
         first.Send(Civ.Frame(0x94, 0xE0, 0x14, 0x01, 0x01, 0x28));
-        Assert.Equal(Civ.Frame(0xE0, 0x94, 0xFB), first.WaitFor(4)[3]);
+        Assert.Contains(Civ.Hex(Civ.Frame(0xE0, 0x94, 0xFB))[0], Civ.Hex(first.WaitFor(4).ToArray()));
         second.Send(Civ.Frame(0x94, 0xE1, 0x14, 0x01));
-        var fresh = second.WaitFor(3);
-        Assert.Equal(Civ.Frame(0x94, 0xE1, 0x14, 0x01), fresh[1]);
-        Assert.Equal(Civ.Frame(0xE1, 0x94, 0x14, 0x01, 0x01, 0x28), fresh[2]);
+        Assert.Equal(Civ.Hex(Civ.Frame(0xE1, 0x94, 0x14, 0x01, 0x00, 0x00), Civ.Frame(0x94, 0xE1, 0x14, 0x01), Civ.Frame(0xE1, 0x94, 0x14, 0x01, 0x01, 0x28)),
+            Civ.Hex(second.WaitFor(3).ToArray()));
 
         var snapshot = host.GetTelemetry();
         Assert.Equal(1ul, snapshot.CacheHits);
@@ -98,8 +95,8 @@ public class BrokerTests
         client.WaitFor(2);
         client.Send(ReadFrequency);
 
-        var frames = client.WaitFor(4);
-        Assert.Equal(new[] { ReadFrequency, frames[1], ReadFrequency, frames[1] }, frames);
+        var reply = Civ.Frame(0xE0, 0x94, 0x03, 0x00, 0x40, 0x07, 0x14, 0x00);
+        Assert.Equal(Civ.Hex(ReadFrequency, reply, ReadFrequency, reply), Civ.Hex(client.WaitFor(4).ToArray()));
         Assert.Equal(0ul, host.GetTelemetry().CacheHits);
     }
 
@@ -114,10 +111,10 @@ public class BrokerTests
 
         var watch = Stopwatch.StartNew();
         client.Send(Civ.Frame(0x98, 0xE0, 0x03), ReadFrequency);
-        var frames = client.WaitFor(2);
+        var frames = Civ.Hex(client.WaitFor(2).ToArray());
 
         Assert.True(watch.ElapsedMilliseconds >= 300, $"answered after {watch.ElapsedMilliseconds} ms");
-        Assert.Equal(ReadFrequency, frames[0]);
+        Assert.Contains(Civ.Hex(ReadFrequency)[0], frames);
         var snapshot = host.GetTelemetry();
         Assert.Equal((1L, 1L, 1L), (snapshot.TotalTimeouts, snapshot.TotalErrors, snapshot.TotalCommands));
     }
@@ -130,10 +127,11 @@ public class BrokerTests
         using var setter = bench.Client(1);
         using var scope = bench.Client(2);
 
-        setter.Send(Civ.Frame(0x94, 0xE0, 0x05, 0x00, 0x00, 0x10, 0x07, 0x00));
+        var set = Civ.Frame(0x94, 0xE0, 0x05, 0x00, 0x00, 0x10, 0x07, 0x00);
+        setter.Send(set);
 
         var transceive = Civ.Frame(0x00, 0x94, 0x00, 0x00, 0x00, 0x10, 0x07, 0x00);
-        Assert.Equal(new[] { Civ.Frame(0xE0, 0x94, 0xFB), transceive }, setter.WaitFor(3).Skip(1));
+        Assert.Equal(Civ.Hex(set, Civ.Frame(0xE0, 0x94, 0xFB), transceive), Civ.Hex(setter.WaitFor(3).ToArray()));
         Assert.Equal(transceive, scope.WaitFor(1).Single());
         Assert.Contains(scope.WaitFor(2, scope: true), f => f[4] == 0x27);
         Assert.DoesNotContain(setter.Frames(scope: true), f => f[4] == 0x27);

@@ -267,4 +267,8 @@ internal static class Civ
         new byte[] { 0xFE, 0xFE }.Concat(body).Concat(new byte[] { 0xFD }).ToArray();
 
     public static CivFrame Of(params byte[] body) => new() { Raw = Frame(body) };
+
+    /// <summary>Frames as hex text in sorted order, to compare what came without its order: the
+    /// broker hands each frame to a client on a task of its own.</summary>
+    public static string[] Hex(params byte[][] frames) => frames.Select(f => BitConverter.ToString(f)).OrderBy(f => f).ToArray();
 }

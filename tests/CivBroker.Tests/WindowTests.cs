@@ -197,7 +197,7 @@ public class RunningWindowTests
     {
         using var client = bench.Client(1);
         client.Send(Civ.Frame(0x94, 0xE0, 0x14, level));
-        Assert.Equal(Civ.Frame(0xE0, 0x94, 0x14, level, 0x00, 0x00), client.WaitFor(2)[1]);
+        Assert.Contains(Civ.Hex(Civ.Frame(0xE0, 0x94, 0x14, level, 0x00, 0x00))[0], Civ.Hex(client.WaitFor(2).ToArray()));
     }
 
     [Fact]
