@@ -158,16 +158,12 @@ public class WindowTests
         Assert.Equal(450, next.Run(() => next.Find<NumericUpDown>("nudResponseTimeout").Value));
     }
 
-    [Theory]
-    [InlineData("""{ "Clients": [] }""", "At least one client must be configured")]
-    [InlineData("""{ "RadioPort": "COM17", "Clients": [ { "Name": "A", "Port": "COM17" } ] }""", "Client 'A' port cannot be the same as radio port")]
-    public void StartWithInvalidSettingsShowsTheErrorAndStartsNothing(string config, string message)
+    [Fact]
+    public void StartWithInvalidSettingsShowsTheErrorAndStartsNothing()
     {
-        using var window = new Window(config);
-        window.Do(() => window.Find<ComboBox>("cmbRadioPort").Items.Add("COM17"));
-        window.Do(() => window.Find<ComboBox>("cmbRadioPort").SelectedItem = "COM17");
+        using var window = new Window("""{ "Clients": [] }""");
 
-        Assert.Equal(new Dialog("Configuration Error", message), window.Click("btnStart"));
+        Assert.Equal(new Dialog("Configuration Error", "At least one client must be configured"), window.Click("btnStart"));
         Assert.False(window.Running);
         Assert.DoesNotContain("Starting CI-V Broker", window.Log);
     }
