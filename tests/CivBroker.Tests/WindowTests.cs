@@ -78,8 +78,9 @@ public class WindowTests
     public void AddClientTakesTheFirstFreePortUntilTheLimit()
     {
         using var window = new Window();
-        var ports = window.Run(() => ((DataGridViewComboBoxColumn)window.Find<DataGridView>("dgvClients").Columns["colPort"]).Items
-            .Cast<object>().Select(p => p.ToString()).ToList());
+        var listed = window.Run(() => ((DataGridViewComboBoxColumn)window.Find<DataGridView>("dgvClients").Columns["colPort"]).Items);
+        window.Do(() => listed.Add("COM20"));
+        var ports = window.Run(() => listed.Cast<object>().Select(p => p.ToString()).ToList());
         var radio = window.Config.RadioPort;
 
         Assert.Null(window.Click("btnAddClient"));
