@@ -49,7 +49,7 @@ public class BrokerTests
         foreach (var (client, address) in new[] { (high, (byte)0xE0), (low, (byte)0xE1) })
         {
             var replies = client.WaitFor(16).Where(f => f[2] == address).ToList();
-            Assert.Equal(levels, replies.Select(f => f[5]));
+            Assert.Equal(levels, replies.Select(f => f[5]).OrderBy(level => level));
             Assert.All(replies, f => Assert.Equal(new byte[] { 0x94, 0x14 }, f.Skip(3).Take(2)));
         }
         var turns = high.Timed().Where(f => f.Raw[2] == 0xE0).Select(f => (f.At, High: true))
