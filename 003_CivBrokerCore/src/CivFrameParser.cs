@@ -40,22 +40,18 @@ public sealed class CivFrameParser
             if (b == CivProtocol.Terminator)
             {
                 var frame = TryExtractFrame();
-                if (frame != null)
-                {
-                    yield return frame;
-                    _position = 0;
-                }
-                else if (_position >= 4) // Keep searching if we have minimal data
+                if (frame == null && _position >= 4) // Keep searching if we have minimal data
                 {
                     // Invalid frame, shift buffer to look for next preamble; what it shifts to may
                     // already be a whole frame.
                     ShiftBufferToNextPreamble();
                     frame = TryExtractFrame();
-                    if (frame != null)
-                    {
-                        yield return frame;
-                        _position = 0;
-                    }
+                }
+
+                if (frame != null)
+                {
+                    yield return frame;
+                    _position = 0;
                 }
             }
         }

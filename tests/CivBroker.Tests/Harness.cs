@@ -107,8 +107,9 @@ internal sealed class Window : IDisposable
     /// <summary>Clicks a button: it takes the focus, as under a mouse, then is pressed.</summary>
     public Dialog? Click(string button, string answer = "OK") => Answer(() =>
     {
-        Find<Button>(button).Select();
-        Find<Button>(button).PerformClick();
+        var pressed = Find<Button>(button);
+        pressed.Select();
+        pressed.PerformClick();
     }, answer);
 
     /// <summary>Makes a grid cell current and presses and releases the space bar on it.</summary>
@@ -223,18 +224,14 @@ internal sealed class FarEnd : IDisposable
 
     public void Send(params byte[][] frames) => Assert.True(_port.WriteAsync(frames.SelectMany(f => f).ToArray()).Result);
 
-    /// <summary>Frames received so far, scope frames (0x27) left out unless asked for.</summary>
-    public List<byte[]> Frames(bool scope = false)
+    /// <summary>Frames received so far with the time each came, scope frames (0x27) left out unless asked for.</summary>
+    public List<(byte[] Raw, long At)> Timed(bool scope = false)
     {
         lock (_frames)
-            return _frames.Where(f => scope || f.Raw[4] != 0x27).Select(f => f.Raw).ToList();
+            return _frames.Where(f => scope || f.Raw[4] != 0x27).ToList();
     }
 
-    public List<(byte[] Raw, long At)> Timed()
-    {
-        lock (_frames)
-            return _frames.Where(f => f.Raw[4] != 0x27).ToList();
-    }
+    public List<byte[]> Frames(bool scope = false) => Timed(scope).Select(f => f.Raw).ToList();
 
     /// <summary>Waits until at least count frames (scope frames left out) have come, and returns them.</summary>
     public List<byte[]> WaitFor(int count, bool scope = false)
