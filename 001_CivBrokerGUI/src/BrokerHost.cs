@@ -105,6 +105,7 @@ internal sealed class BrokerHost : IDisposable
         {
             // A port that fails to open closes those opened before it, so a later START can open
             // them again.
+            _broker.Dispose();
             foreach (var disposable in _disposables)
                 disposable.Dispose();
             throw;

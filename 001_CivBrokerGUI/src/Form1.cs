@@ -275,7 +275,7 @@ public partial class Form1 : Form
         }
 
         // Picks the first listed port not used by another client and not the radio port; if every
-        // port is taken, "COM1" is used as it stands.
+        // port is taken, "COM1" is used, and listed like a saved port that is absent.
         var usedPorts = _config.Clients.Select(c => c.Port).ToHashSet();
         var newPort = "COM1";
         var portColumn = (DataGridViewComboBoxColumn)dgvClients.Columns["colPort"]!;
@@ -289,6 +289,7 @@ public partial class Form1 : Form
                 break;
             }
         }
+        if (!portColumn.Items.Contains(newPort)) portColumn.Items.Add(newPort);
 
         // The default name counts existing clients, so with two clients the new one is called
         // "Client3".

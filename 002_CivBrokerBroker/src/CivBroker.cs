@@ -17,8 +17,9 @@ public sealed class CivBroker : IDisposable
     private readonly BrokerTelemetry _telemetry = new BrokerTelemetry();
 
     /// <summary>
-    /// Max count is 1, so at most one wake-up is stored. _signalPending makes sure Release is only
-    /// called when no release is outstanding, which keeps it from going over that limit.
+    /// Max count is 1, so at most one wake-up is stored. _signalPending skips Release while a
+    /// release is outstanding; the loop resets it just before it takes a stored wake-up, so a
+    /// Release in between finds the count full, and that wake-up is already stored.
     /// </summary>
     private readonly SemaphoreSlim _workSignal = new SemaphoreSlim(0, 1);
     private volatile bool _disposed;
@@ -94,6 +95,7 @@ public sealed class CivBroker : IDisposable
         {
             try { _workSignal.Release(); }
             catch (ObjectDisposedException) { }
+            catch (SemaphoreFullException) { }
         }
     }
 
@@ -156,12 +158,14 @@ public sealed class CivBroker : IDisposable
                 // Invalidate cache if command modified state
                 if (_enableCaching && IsSetCommand(tx.Request))
                 {
-                    // A set command drops cached replies for its command byte, so a following read
-                    // returns the new value from the radio.
+                    // A set command drops cached replies for its command byte, and a frequency or
+                    // mode set those of the read of that value, so a following read returns the new
+                    // value from the radio.
                     var cmd = CivProtocol.GetCommand(tx.Request);
                     if (cmd.HasValue)
                     {
                         _cache.Invalidate(cmd.Value);
+                        _cache.Invalidate(ReadCommandOf(cmd.Value));
                     }
                 }
                 
@@ -199,10 +203,11 @@ public sealed class CivBroker : IDisposable
             {
                 var cmd = CivProtocol.GetCommand(frame);
                 // A broadcast that reports changed state drops the cached reply for that command
-                // byte.
+                // byte, and a new frequency or mode that of the read of that value.
                 if (cmd.HasValue && IsDataChangeCommand(cmd.Value))
                 {
                     _cache.Invalidate(cmd.Value);
+                    _cache.Invalidate(ReadCommandOf(cmd.Value));
                 }
             }
         }
@@ -294,6 +299,17 @@ public sealed class CivBroker : IDisposable
             _ => false
         };
     }
+
+    /// <summary>
+    /// The read command whose cached reply a frequency or mode set or broadcast makes stale;
+    /// any other command maps to itself.
+    /// </summary>
+    private static byte ReadCommandOf(byte cmd) => cmd switch
+    {
+        0x00 or 0x05 => 0x03,           // Frequency → read frequency
+        0x01 or 0x06 => 0x04,           // Mode → read mode
+        _ => cmd
+    };
 
     /// <summary>
     /// Main scheduling loop. Event-driven: waits for work signals or response deadlines.
@@ -538,6 +554,7 @@ public sealed class CivBroker : IDisposable
         // The flag is set before the semaphore is disposed, so SignalWork returns early. The
         // loop's pending wait ends with ObjectDisposedException, which stops it.
         _disposed = true;
+        _radio.FrameReceived -= OnRadioFrame;
         _workSignal?.Dispose();
         _cache?.Clear();
     }

@@ -15,11 +15,11 @@ public sealed class BrokerTelemetry
     private readonly Queue<double> _recentLatencies = new();
     private readonly object _metricsLock = new();
 
-    // Historical counters (atomic)
+    // Historical counters (atomic; the latency total is kept under _metricsLock)
     private long _totalCommands;
     private long _totalTimeouts;
     private long _totalWriteFailures;
-    private long _totalLatencyMs;
+    private double _totalLatencyMs;
 
     // Sliding window for commands/sec (last 5 seconds)
     private const int SlidingWindowSeconds = 5;
@@ -34,10 +34,10 @@ public sealed class BrokerTelemetry
     public void RecordCommand(double latencyMs)
     {
         System.Threading.Interlocked.Increment(ref _totalCommands);
-        System.Threading.Interlocked.Add(ref _totalLatencyMs, (long)latencyMs);
 
         lock (_metricsLock)
         {
+            _totalLatencyMs += latencyMs;
             var now = DateTime.UtcNow;
             _recentCommands.Enqueue(now);
             _recentLatencies.Enqueue(latencyMs);
@@ -111,7 +111,7 @@ public sealed class BrokerTelemetry
         var total = System.Threading.Interlocked.Read(ref _totalCommands);
         var timeouts = System.Threading.Interlocked.Read(ref _totalTimeouts);
         var writeFailures = System.Threading.Interlocked.Read(ref _totalWriteFailures);
-        var totalLatency = System.Threading.Interlocked.Read(ref _totalLatencyMs);
+        var totalLatency = System.Threading.Volatile.Read(ref _totalLatencyMs);
 
         return new TelemetrySnapshot
         {

@@ -12,7 +12,7 @@ namespace CivBroker.Core;
 public sealed class CivResponseCache : IDisposable
 {
     private readonly ConcurrentDictionary<string, CacheEntry> _cache = new();
-    private readonly ConcurrentDictionary<byte, ConcurrentBag<string>> _commandIndex = new();
+    private readonly ConcurrentDictionary<byte, ConcurrentDictionary<string, byte>> _commandIndex = new();
     private readonly TimeSpan _defaultTtl;
     private readonly int _maxEntries;
     private bool _disposed;
@@ -95,7 +95,7 @@ public sealed class CivResponseCache : IDisposable
         if (request.Raw.Length >= 6)
         {
             var command = request.Raw[4];
-            _commandIndex.GetOrAdd(command, _ => new ConcurrentBag<string>()).Add(key);
+            _commandIndex.GetOrAdd(command, _ => new ConcurrentDictionary<string, byte>())[key] = 0;
         }
 
         // Simple LRU: if cache too large, remove oldest
@@ -116,7 +116,7 @@ public sealed class CivResponseCache : IDisposable
 
         if (_commandIndex.TryRemove(command, out var keys))
         {
-            foreach (var key in keys)
+            foreach (var key in keys.Keys)
             {
                 _cache.TryRemove(key, out _);
             }

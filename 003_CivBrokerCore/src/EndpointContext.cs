@@ -211,15 +211,18 @@ public sealed class EndpointContext
         if (GetHealthState() != EndpointHealthState.Healthy)
             return false;
 
-        // If queue is saturated and this is spectrum, drop oldest frame to make room
+        // If queue is saturated and this is spectrum, drop the oldest frame if it is spectrum
         if (Volatile.Read(ref _queueSize) >= MaxQueueDepth)
         {
             if (isSpectrum)
             {
-                // Drop oldest spectrum frame to make room (fresh data is more valuable)
+                // Drop oldest spectrum frame to make room (fresh data is more valuable); with a
+                // control frame oldest, the new spectrum frame is refused instead
                 int attempts = 0;
                 for (; attempts < 10; attempts++)
                 {
+                    if (Queue.TryPeek(out var oldest) && CivProtocol.GetCommand(oldest) != 0x27)
+                        return false;
                     if (Queue.TryDequeue(out _))
                     {
                         Interlocked.Decrement(ref _queueSize);

@@ -22,8 +22,8 @@ public sealed class SerialPortAdapter : ISerialEndpoint, IDisposable
             try
             {
                 var buf = new byte[_port.BytesToRead];
-                _port.Read(buf, 0, buf.Length);
-                DataReceived?.Invoke(buf);
+                var read = _port.Read(buf, 0, buf.Length);
+                DataReceived?.Invoke(buf.AsMemory(0, read));
             }
             catch { }
         };

@@ -59,7 +59,7 @@ public class BrokerTests
     }
 
     [Fact]
-    public void RepeatedQueriesAreAnsweredFromTheCacheUntilALevelSetDropsIt()
+    public void RepeatedQueriesAreAnsweredFromTheCacheUntilASetDropsIt()
     {
         using var bench = new Bench(2);
         using var host = new BrokerHost(bench.Config(Client(), Client()));
@@ -80,6 +80,13 @@ public class BrokerTests
         var snapshot = host.GetTelemetry();
         Assert.Equal(1ul, snapshot.CacheHits);
         Assert.Equal(3, snapshot.TotalCommands);
+
+        first.Send(ReadFrequency);
+        first.WaitFor(6);
+        first.Send(Civ.Frame(0x94, 0xE0, 0x05, 0x00, 0x00, 0x10, 0x07, 0x00));
+        first.WaitFor(9);
+        first.Send(ReadFrequency);
+        Assert.Contains(Civ.Hex(Civ.Frame(0xE0, 0x94, 0x03, 0x00, 0x00, 0x10, 0x07, 0x00))[0], Civ.Hex(first.WaitFor(11).ToArray()));
     }
 
     [Fact]

@@ -145,19 +145,24 @@ public class CoreRuleTests
     }
 
     [Fact]
-    public void AFullQueueRefusesControlFramesAndDropsTheOldestForSpectrum()
+    public void AFullQueueRefusesControlFramesAndDropsAnOldestSpectrumFrameForANewOne()
     {
-        var endpoint = Endpoint("A", queued: 1000);
-        var newest = Civ.Of(0x00, 0x94, 0x27, 0x00);
+        var endpoint = Endpoint("A");
+        var oldest = Civ.Of(0x94, 0xE0, 0x27, 0x10, 0x00);
+        var newest = Civ.Of(0x94, 0xE0, 0x27, 0x10, 0x01);
+        endpoint.TryEnqueue(oldest, true);
+        for (int i = 0; i < 999; i++)
+            endpoint.TryEnqueue(new CivFrame { Raw = Query }, false);
 
         Assert.False(endpoint.TryEnqueue(new CivFrame { Raw = Reply }, false));
         Assert.True(endpoint.TryEnqueue(newest, true));
+        Assert.False(endpoint.TryEnqueue(oldest, true));
 
         Assert.Equal(1000, endpoint.GetQueueDepth());
         var frames = new List<CivFrame>();
         while (endpoint.TryDequeue(out var frame))
             frames.Add(frame);
-        Assert.Equal((1000, newest, 0), (frames.Count, frames.Last(), endpoint.GetQueueDepth()));
+        Assert.Equal((999, newest, 0), (frames.Count(f => f.Raw[4] == 0x03), frames.Last(), endpoint.GetQueueDepth()));
     }
 
     [Fact]

@@ -66,16 +66,16 @@ public class WindowTests
         Assert.True(window.Config.Clients[0].Enabled);
     }
 
-    private static void Edit(Window window, DataGridView grid, string column, Action<Control> change) => window.Do(() =>
+    private static void Edit(Window window, DataGridView grid, string column, Action<Control> change, int row = 1) => window.Do(() =>
     {
-        grid.CurrentCell = grid.Rows[1].Cells[column];
+        grid.CurrentCell = grid.Rows[row].Cells[column];
         grid.BeginEdit(true);
         change(grid.EditingControl);
         grid.EndEdit();
     });
 
     [Fact]
-    public void AddClientTakesTheFirstFreePortUntilTheLimit()
+    public void AddClientTakesTheFirstFreePortElseAListedCom1UntilTheLimit()
     {
         using var window = new Window();
         var listed = window.Run(() => ((DataGridViewComboBoxColumn)window.Find<DataGridView>("dgvClients").Columns["colPort"]).Items);
@@ -94,6 +94,16 @@ public class WindowTests
         Assert.Equal("Limit Reached", refused?.Title);
         Assert.Equal("Cannot add more clients. Maximum 3 clients at 19200 baud.", refused?.Text);
         Assert.Equal(3, window.Config.Clients.Count);
+
+        window.Do(() =>
+        {
+            window.Find<ComboBox>("cmbBaudRate").SelectedItem = 38400;
+            listed.Clear();
+            listed.AddRange(window.Config.Clients.Select(c => c.Port).ToArray());
+        });
+        Assert.Null(window.Click("btnAddClient"));
+        Edit(window, window.Find<DataGridView>("dgvClients"), "colPort", _ => { }, row: 3);
+        Assert.Equal("COM1", window.Config.Clients[3].Port);
     }
 
     [Fact]
