@@ -50,10 +50,7 @@ public class WindowTests
         using var window = new Window();
         var grid = window.Find<DataGridView>("dgvClients");
 
-        window.Do(() =>
-        {
-            window.PressSpace(grid, 0, 1);
-        });
+        window.PressSpace(grid, 0, 1);
         Edit(window, grid, "colName", editor => editor.Text = "Rig");
         Edit(window, grid, "colPort", editor => ((ComboBox)editor).SelectedItem = "COM11");
         Edit(window, grid, "colWeight", editor => ((ComboBox)editor).SelectedItem = 3);
