@@ -9,7 +9,7 @@ namespace CivBroker.Core;
 /// </summary>
 public sealed class CivFrameParser
 {
-    private readonly byte[] _buffer = new byte[2048];
+    private readonly byte[] _buffer = new byte[MaxFrameSize];
     private const int MaxFrameSize = 2048;
 
     private int _position;

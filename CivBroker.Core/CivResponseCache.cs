@@ -190,7 +190,7 @@ public sealed class CivResponseCache : IDisposable
             return false;
 
         var command = frame.Raw[4];
-        return command == 0xFB || command == 0xFA;
+        return command == CivProtocol.Ack || command == CivProtocol.Nak;
     }
 
     private void EvictOldEntries()
