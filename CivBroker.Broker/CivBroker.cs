@@ -396,9 +396,9 @@ public sealed class CivBroker : IDisposable
                         if (!ep.TryDequeue(out var frame)) break;
 
                         // Check cache first
-                        if (_enableCaching && IsQueryCommand(frame!) && _cache.TryGet(frame!, out var cachedResponse))
+                        if (_enableCaching && IsQueryCommand(frame) && _cache.TryGet(frame, out var cachedResponse))
                         {
-                            ep!.Sink.SendToClient(cachedResponse);
+                            ep.Sink.SendToClient(cachedResponse);
                             ep.RecordPacketTx();
 
                             if (_enableDebugLogging && _cache.GetStats().TotalRequests % 100 == 0)
@@ -410,19 +410,19 @@ public sealed class CivBroker : IDisposable
                         var txCompletion = new TaskCompletionSource<CivFrame>(TaskCreationOptions.RunContinuationsAsynchronously);
                         var newTx = new CivTransaction
                         {
-                            Request = frame!,
+                            Request = frame,
                             Completion = txCompletion,
                             DeadlineUtc = DateTime.UtcNow.AddMilliseconds(_options.ResponseTimeoutMs),
-                            MatchResponse = CivProtocol.CreateMatcher(frame!)
+                            MatchResponse = CivProtocol.CreateMatcher(frame)
                         };
 
-                        ep!.SetActiveTransaction(newTx);
+                        ep.SetActiveTransaction(newTx);
                         // The endpoint is published as active before the write so that an echo or
                         // reply arriving while SendAsync is still pending finds the transaction in
                         // OnRadioFrame instead of being treated as a broadcast.
                         Interlocked.Exchange(ref _activeEndpoint, ep);
 
-                        if (!await _radio.SendAsync(frame!))
+                        if (!await _radio.SendAsync(frame))
                         {
                             _telemetry.RecordWriteFailure();
                             newTx.Completion.TrySetException(new IOException("Failed to write to radio port"));
@@ -433,7 +433,7 @@ public sealed class CivBroker : IDisposable
                             if (ep.ClearActiveTransaction() != null)
                                 Interlocked.CompareExchange(ref _activeEndpoint, null, ep);
                         }
-                        else if (_enableCaching && IsQueryCommand(frame!))
+                        else if (_enableCaching && IsQueryCommand(frame))
                         {
                             // Will cache when response arrives
                         }
@@ -462,7 +462,7 @@ public sealed class CivBroker : IDisposable
             {
                 break; // Semaphore was disposed, stop the scheduler loop.
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Don't crash the broker:
                 // frame processing errors should not kill the scheduler loop

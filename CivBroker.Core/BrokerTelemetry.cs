@@ -125,7 +125,7 @@ public sealed class BrokerTelemetry
             TotalTimeouts = timeouts,
             TotalWriteFailures = writeFailures,
             TotalErrors = timeouts + writeFailures,
-            AverageLatencyMsAllTime = total > 0 ? totalLatency / (double)total : 0.0,
+            AverageLatencyMsAllTime = total > 0 ? totalLatency / total : 0.0,
             Uptime = Uptime,
             PeakCommandsPerSecond = _peakCommandsPerSecond,
             EndpointStats = endpoints.Select(ep => new EndpointStats

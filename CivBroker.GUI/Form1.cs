@@ -382,7 +382,7 @@ public partial class Form1 : Form
         try
         {
             LogMessage("════════════════════════════════════════");
-            LogMessage($"Starting CI-V Broker...");
+            LogMessage("Starting CI-V Broker...");
             LogMessage($"Radio: {_config.RadioPort} @ {_config.BaudRate} baud");
             LogMessage($"Cache: {(_config.EnableCache ? $"ENABLED (TTL={_config.CacheTtlMs}ms, Entries={_config.MaxCacheEntries})" : "DISABLED")}");
             LogMessage($"Timeout: {_config.ResponseTimeoutMs}ms, Burst: {_config.MaxBurstPerEndpoint}");
@@ -419,7 +419,7 @@ public partial class Form1 : Form
     {
         try
         {
-            LogMessage($"Stopping CI-V Broker...");
+            LogMessage("Stopping CI-V Broker...");
             // The timer is stopped before the host is disposed so no tick queries a disposed
             // broker.
             tmrTelemetry.Stop();
