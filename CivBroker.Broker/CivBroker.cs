@@ -1,13 +1,11 @@
 using CivBroker.Core;
 using CivBroker.Ports;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 
 namespace CivBroker.Broker;
 
 public sealed class CivBroker : IDisposable
 {
-    private readonly bool _enableDebugLogging;
     private readonly bool _enableCaching;
     private readonly RadioPort _radio;
     private readonly List<EndpointContext> _endpoints;
@@ -49,24 +47,10 @@ public sealed class CivBroker : IDisposable
         _endpoints = endpoints.ToList();
         _scheduler = scheduler;
         _options = options;
-        _enableDebugLogging = options.EnableDebugLogging;
         _enableCaching = options.EnableCache;
         _cache = new CivResponseCache(TimeSpan.FromMilliseconds(options.CacheTtlMs), options.MaxCacheEntries);
 
         _radio.FrameReceived += OnRadioFrame;
-
-        if (_enableDebugLogging)
-        {
-            foreach (var endpoint in _endpoints)
-            {
-            }
-        }
-    }
-
-    [Conditional("DEBUG")]
-    private void Log(string message)
-    {
-        _ = _enableDebugLogging;
     }
 
     public void Enqueue(EndpointContext endpoint, CivFrame frame)
@@ -400,9 +384,6 @@ public sealed class CivBroker : IDisposable
                         {
                             ep.Sink.SendToClient(cachedResponse);
                             ep.RecordPacketTx();
-
-                            if (_enableDebugLogging && _cache.GetStats().TotalRequests % 100 == 0)
-                                _ = _cache.GetStats();
                             continue;
                         }
 
@@ -467,11 +448,6 @@ public sealed class CivBroker : IDisposable
                 // Don't crash the broker:
                 // frame processing errors should not kill the scheduler loop
             }
-        }
-        
-        if (_enableDebugLogging && _enableCaching)
-        {
-            var stats = _cache.GetStats();
         }
     }
 

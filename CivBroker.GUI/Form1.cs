@@ -44,7 +44,6 @@ public partial class Form1 : Form
         SetupComPortColumn();
         SetupPriorityColumn();
         LoadConfiguration();
-        UpdateMaxClientsLabel();
         ApplyConfigToUI();
         _isInitializing = false;  // ← Initialization complete
 
@@ -106,7 +105,6 @@ public partial class Form1 : Form
             // SelectedItem holds a boxed int from the designer's item list, so the unboxing cast
             // matches the stored type.
             _config.BaudRate = (int)cmbBaudRate.SelectedItem!;
-            UpdateMaxClientsLabel();
             ValidateClientCount();
         };
 
@@ -192,11 +190,6 @@ public partial class Form1 : Form
         }
 
         btnRemoveClient.Enabled = dgvClients.Rows.Count > 0;
-    }
-
-    private void UpdateMaxClientsLabel()
-    {
-        var maxClients = _config.MaxClients;
     }
 
     private void ValidateClientCount()
