@@ -239,12 +239,12 @@ public partial class Form1 : Form
             var client = _config.Clients[i];
 
             // A cell that is empty or not a bool counts as true, so both flags default to on.
-            client.Enabled = (row.Cells["colEnabled"].Value is bool b ? b : true);
+            client.Enabled = (row.Cells["colEnabled"].Value is bool enabled ? enabled : true);
             client.Name = row.Cells["colName"].Value?.ToString() ?? "";
             client.Port = row.Cells["colPort"].Value?.ToString() ?? "";
 
             client.ForwardSpectrum =
-                (row.Cells["colFwdSpectrum"].Value is bool b2 ? b2 : true);
+                (row.Cells["colFwdSpectrum"].Value is bool forwardSpectrum ? forwardSpectrum : true);
 
             var priorityValue = row.Cells["colWeight"].Value;
             // Ints come straight from the dropdown; any other value is parsed and raised to at
@@ -380,7 +380,7 @@ public partial class Form1 : Form
             LogMessage($"Cache: {(_config.EnableCache ? $"ENABLED (TTL={_config.CacheTtlMs}ms, Entries={_config.MaxCacheEntries})" : "DISABLED")}");
             LogMessage($"Timeout: {_config.ResponseTimeoutMs}ms, Burst: {_config.MaxBurstPerEndpoint}");
 
-            foreach (var client in _config.Clients.Where(c => c.Enabled).ToList())
+            foreach (var client in _config.Clients.Where(c => c.Enabled))
             {
                 LogMessage($"  ✓ {client.Name} on {client.Port} (priority: {client.Weight})");
             }
